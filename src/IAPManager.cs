@@ -150,5 +150,7 @@ public class IAPManager : MonoBehaviour
 
 	public void restorePurchase()
 	{
+		SA_Singleton<AndroidInAppPurchaseManager>.Instance.retrieveProducDetails();
+		AndroidInAppPurchaseManager.ActionRetrieveProducsFinished += OnRetriveProductsFinised;
 	}
 }

@@ -70,6 +70,7 @@ public class StagePlayManager : MonoBehaviour
 
 	void Awake()
 	{
+		DB.Upload();
 		Instance											= this;
 	}
 
