@@ -81,5 +81,17 @@ namespace TapjoyUnity
 			});
 			return placement;
 		}
+
+		// Stand-in only: the Tapjoy server asks the app, on a later frame, to complete a purchase (quantity 0) or a reward.
+		public static void ServerRequest(string name, string itemId, int quantity)
+		{
+			TJPlacement placement = new TJPlacement(name);
+			Host.Later(() =>
+			{
+				Debug.Log("[Tapjoy] placement \"" + name + "\" requests " + (quantity == 0 ? "purchase of " + itemId : "reward " + itemId + " x" + quantity));
+				if (quantity == 0 && OnPurchaseRequest != null) OnPurchaseRequest(placement, new TJActionRequest(), itemId);
+				if (quantity != 0 && OnRewardRequest != null) OnRewardRequest(placement, new TJActionRequest(), itemId, quantity);
+			});
+		}
 	}
 }

@@ -139,7 +139,8 @@ namespace UnityEngine
 
 	public class TextAsset : Object
 	{
-		public string text { get; internal set; }
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; private set; }
 	}
 
 	public class Texture2D : Object
@@ -232,7 +233,7 @@ namespace UnityEngine
 			string folder = Path.Combine(AppContext.BaseDirectory, "Resources", Path.GetDirectoryName(path) ?? string.Empty);
 			if (Directory.Exists(folder))
 				foreach (string file in Directory.GetFiles(folder, Path.GetFileName(path) + ".*"))
-					return new TextAsset { name = Path.GetFileName(path), text = File.ReadAllText(file) };
+					return new TextAsset(File.ReadAllText(file)) { name = Path.GetFileName(path) };
 			return Host.Resolver == null ? null : Host.Resolver(path);
 		}
 
