@@ -135,13 +135,18 @@ public class ServiceTests : GameTest
 		Assert.False(PlayerPrefs.HasKey(StrDef.TRACK_BEST_TIME_WORLD_RANK + 0));
 	}
 
-	// The fallback to the track name without GameData is not tested: the sheet file cannot be taken away.
+	// Without the GameData sheet the lap time goes to the board named after the track.
 	[Fact]
-	public void LapTimeGoesInWholeMsToTheTracksBoard()
+	public void LapTimeGoesInWholeMsToTheTracksBoardOrItsName()
 	{
 		Launch();
 		StoreGameAssistManager.instance.uploadLapTime(1, 83.4567f);
 		Assert.Contains("[GooglePlay] submit 83456 to board board_track_2", Log);
+		string sheet = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "DocsPin", "GameData");
+		System.IO.File.Move(sheet + ".txt", sheet + "_away");
+		try { StoreGameAssistManager.instance.uploadLapTime(1, 12.0f); }
+		finally { System.IO.File.Move(sheet + "_away", sheet + ".txt"); }
+		Assert.Contains("[GooglePlay] submit 12000 to board named Canyon Pass", Log);
 	}
 
 	[Fact]
@@ -237,6 +242,7 @@ public class ServiceTests : GameTest
 		Program.Command("replay");
 		Host.Run(1.1f);
 		Assert.Contains("[Tapjoy] event REPLAY = 0", Log);
+		Program.Command("stop");
 
 		TJPlacement.CreatePlacement("");
 		TJPlacement.ServerRequest("Offer", "Coins", 0);
