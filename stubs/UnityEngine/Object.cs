@@ -124,7 +124,6 @@ namespace UnityEngine
 		public Vector3 localPosition { get { return mLocalPosition; } set { mLocalPosition = value; } }
 		public Quaternion localRotation { get { return mLocalRotation; } set { mLocalRotation = value; } }
 		public Vector3 localEulerAngles { get { return mLocalRotation.eulerAngles; } set { mLocalRotation = Quaternion.Euler(value); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 
 		public Vector3 position
 		{
@@ -181,7 +180,6 @@ namespace UnityEngine
 			Vector3 direction = worldPosition - position;
 			if (direction.sqrMagnitude > 0.0f) rotation = Quaternion.LookRotation(direction, worldUp);
 		}
-		public void LookAt(Transform target) { LookAt(target.position); }
 
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
