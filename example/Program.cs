@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.IO;
+using CodeStage.AntiCheat.Detectors;
 using CodeStage.AntiCheat.ObscuredTypes;
+using TapjoyUnity;
 using UnityEngine;
 
 /// <summary>
@@ -11,7 +13,8 @@ using UnityEngine;
 public static class Program
 {
 	private const string HELP = "commands: wait S, car N, track N, play, left, right, release, back, replay, stop, coins N, "
-		+ "buy coins, buy noad, restore, music on|off, sound on|off, pause, continue, share, board, offline, online, state, quit";
+		+ "buy coins, buy noad, restore, music on|off, sound on|off, pause, continue, share, board, offline, online, ad, effect, "
+		+ "earn, offer ITEM N, speedhack, state, quit";
 
 	public static void Main(string[] args)
 	{
@@ -77,6 +80,7 @@ public static class Program
 			stage.ReadyToRecord();
 			return stage.IsRecordEnble() ? "replay requested" : "no replay: car or track changed since the last run";
 		case "stop":
+			if (!UI2DManager.Instance.transform.Find("RecordButton").gameObject.activeSelf) return "no record button is shown";
 			stage.RecordStop();
 			return "record button pressed";
 		case "coins":
@@ -115,6 +119,23 @@ public static class Program
 		case "online":
 			Application.internetReachability = words[0] == "online" ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
 			return words[0];
+		case "ad":
+			stage.ResetAdChargeTime();
+			return "ad button pressed";
+		case "effect":
+			Scene.kSpark.SetActive(true);
+			Scene.kSpark.GetComponent<ParticlePoolObject>().Play();
+			return "effect playing";
+		case "earn":
+			Tapjoy.EarnCurrency();
+			return "Tapjoy reports its balance";
+		case "offer":
+			if (words.Length < 3 || !int.TryParse(words[2], out number)) return "bad number: " + (words.Length < 3 ? string.Empty : words[2]);
+			TJPlacement.ServerRequest("Offer", argument, number);
+			return "Tapjoy asks for " + (number == 0 ? "a purchase of " + argument : number + " " + argument);
+		case "speedhack":
+			SpeedHackDetector.Detect();
+			return "speed hack reported";
 		case "state":
 			return State();
 		}
@@ -141,6 +162,8 @@ public static class Program
 		}
 		text += "\nwidgets:";
 		foreach (Transform widget in Widgets()) text += " " + widget.name + (widget.gameObject.activeSelf ? "+" : "-") + Label(widget);
+		text += "\npool:";
+		foreach (var pool in ObjectPoolManager.instance.kPool) text += " " + pool.Key + " " + pool.Value.Count;
 		return text;
 	}
 

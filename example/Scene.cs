@@ -12,6 +12,7 @@ public static class Scene
 	public const float ROAD_WIDTH = 8.0f;
 
 	public static GameObject kTitle;
+	public static GameObject kSpark;
 
 	private static readonly Dictionary<string, Object> mAssets = new Dictionary<string, Object>();
 
@@ -54,6 +55,11 @@ public static class Scene
 		new GameObject("AdsManager").AddComponent<AdsManager>();
 		new GameObject("EveryplayManager").AddComponent<EveryplayManager>();
 		new GameObject("ObjectPoolManager").AddComponent<ObjectPoolManager>();
+
+		// An effect prefab placed in the scene: played by `effect`, pooled after its duration.
+		kSpark = new GameObject("Spark");
+		kSpark.AddComponent<ParticleSystem>().duration = 0.5f;
+		kSpark.AddComponent<ParticlePoolObject>();
 	}
 
 	// UI2DManager's widgets, found by name under it.
