@@ -279,7 +279,7 @@ public class PlayTests : GameTest
 		Assert.StartsWith("no replay", Program.Command("replay"));
 		Program.Command("track 0");
 		Replay();
-		Program.Command("stop");
+		Stage.RecordStop();
 		Host.Frame();
 		Assert.Equal(0, Host.Errors);
 	}
@@ -300,7 +300,7 @@ public class PlayTests : GameTest
 		Host.Frame();
 		Assert.False(Stage.kIsRecord);
 		Replay();
-		Program.Command("stop");
+		Stage.RecordStop();
 		Assert.Equal(2, Count("[Everyplay] stop recording asked"));
 		Assert.Equal(0, Host.Errors);
 	}
@@ -313,7 +313,7 @@ public class PlayTests : GameTest
 		Host.Run(3.2f);
 		Stage.kTimeLab = 60.0625f;
 		Replay();
-		Program.Command("stop");
+		Stage.RecordStop();
 		Assert.Contains("[Everyplay] metadata record = 1:00:062", Log);
 
 		Host.Frame();
