@@ -174,9 +174,8 @@ public class DB {
 			{
 				model.driveLevel = DriveLevel.VeryHard;
 			}
-			// Only the uppercase spelling matches. Any unmatched level leaves the default,
-			// DriveLevel.Easy.
-			if (tempConnection.CompareTo("EXTREME") == 0) 
+			// Any unmatched level leaves the default, DriveLevel.Easy.
+			if (tempConnection.CompareTo("Extreme") == 0) 
 			{
 				model.driveLevel = DriveLevel.Extreme;
 			}

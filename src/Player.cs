@@ -349,7 +349,7 @@ public class Player : MonoBehaviour
 		    || Physics.Raycast (mLR_WheelRay, out rayHit, 3.0f, 1) 
 		    || Physics.Raycast (mRR_WheelRay, out rayHit, 3.0f, 1)) {
 			//Change Track
-			if (kCurrentTrack != rayHit.transform.TopParentComponent ("Track")) {
+			if (rayHit.transform.TopParentComponent ("Track") != null && kCurrentTrack != rayHit.transform.TopParentComponent ("Track")) {
 				// Objects hidden while on the old track are shown again before the new track hides
 				// its own list.
 				Track oldTrack = kCurrentTrack.GetComponent<Track> ();

@@ -18,6 +18,7 @@ public class SoundManager : MonoBehaviour
 
 	private bool mRightSkidOff = true;
 	private bool mLeftSkidOff = true;
+	private bool mIsMusicPause = false;
 
 	void Awake()
 	{
@@ -76,7 +77,7 @@ public class SoundManager : MonoBehaviour
 		else
 			mCarEngine.pitch = (mPlayer.kCurrentVelocity / mPlayer.kMaxVelocity) * 2.0f + 0.3f;
 
-        if (kIsMusic && !mBGM.isPlaying)
+        if (kIsMusic && !mBGM.isPlaying && !mIsMusicPause)
         {
             SetMusic(true);
         }
@@ -90,12 +91,15 @@ public class SoundManager : MonoBehaviour
 			mCarEngine.Stop();
 		}
 
-		if (isMusic)
+		if (isMusic) {
 			mBGM.Stop();
+			mIsMusicPause = true;
+		}
 	}
 
 	public void Continue()
 	{
+		mIsMusicPause = false;
         instance.SetSound(instance.kIsSound);
 	}
 

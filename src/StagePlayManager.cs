@@ -361,6 +361,7 @@ public class StagePlayManager : MonoBehaviour
 		{
             AndroidSocialGate.StartShareIntent("HotBlood Drift", "WOW!! Awesome! Who can beat me in #hotblooddrift https://share.example/drift", screenshot, string.Empty);
 		}
+		Destroy(screenshot);
 	}
 	
 	public void ReadyToRecord()

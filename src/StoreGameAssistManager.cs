@@ -11,6 +11,8 @@ public class StoreGameAssistManager : MonoBehaviour {
 	
 	private string mCurrentLeaderBoardID;
 	private int mCurrentTrackUID;
+	// Tracks whose rank was asked again, in the order the replies come back.
+	private System.Collections.Generic.Queue<int> mRankRequestTrackUIDs = new System.Collections.Generic.Queue<int>();
 	
 	private bool mAlreadyGetLeaderBoardInfo = false;
 
@@ -47,6 +49,7 @@ public class StoreGameAssistManager : MonoBehaviour {
 		
 		if(!GooglePlayManager.IsDestroyed) {
 			GooglePlayManager.ActionScoreSubmited -= OnScoreSubmited;	
+			GooglePlayManager.ActionScoreRequestReceived -= ActionScoreRequestReceived;
 		}
 	}
 	
@@ -123,9 +126,8 @@ public class StoreGameAssistManager : MonoBehaviour {
 						//try req once
 						SA_Singleton<GooglePlayManager>.Instance.LoadPlayerCenteredScores(json.get<string>("TRACK." + (inTrackUID+1), "boardid"),GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL, 1);
 						Debug.Log(""+inTrackUID + " REGET RANK :" + json.get<string>("TRACK." + (inTrackUID+1), "boardid"));
-						// Read back by ActionScoreRequestReceived; only the most recent track is
-						// kept.
-						mCurrentTrackUID = inTrackUID;
+						// Read back by ActionScoreRequestReceived, one reply per request.
+						mRankRequestTrackUIDs.Enqueue(inTrackUID);
 					}
 					
 					// The friends rank is stored through the same world rank setter.
@@ -144,9 +146,10 @@ public class StoreGameAssistManager : MonoBehaviour {
 	}
 
 	private void ActionScoreRequestReceived(GooglePlayResult result) {
+		int trackUID = mRankRequestTrackUIDs.Count > 0 ? mRankRequestTrackUIDs.Dequeue() : mCurrentTrackUID;
 		if(result.isSuccess){
-			Debug.Log ("ScoreRequestRecevied "+mCurrentTrackUID);
-			GetTrackRank(mCurrentTrackUID, true);
+			Debug.Log ("ScoreRequestRecevied "+trackUID);
+			GetTrackRank(trackUID, true);
 		}
 	}
 	

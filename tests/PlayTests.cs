@@ -116,6 +116,15 @@ public class PlayTests : GameTest
 		Host.Run(0.3f);
 		Assert.InRange(Mathf.Abs(Car.kCurrentWheelRot), 0.0f, turning / 2);
 		Assert.Equal(0, Host.Errors);
+
+		// A default-layer collider that belongs to no piece is driven over without leaving the piece.
+		GameObject bump = new GameObject("Bump");
+		bump.transform.position = Car.transform.position + new Vector3(0.0f, 0.0f, 3.0f);
+		bump.AddComponent<BoxCollider>().size = new Vector3(Scene.ROAD_WIDTH * 2, 0.2f, 4.0f);
+		Transform piece = Car.kCurrentTrack;
+		Host.Run(0.5f);
+		Assert.Equal(piece, Car.kCurrentTrack);
+		Assert.Equal(0, Host.Errors);
 	}
 
 	// J5
@@ -236,7 +245,7 @@ public class PlayTests : GameTest
 			+ "<Mission2>1</Mission2><Mission3>1</Mission3><Mission4>1</Mission4></Data>";
 		Host.Resolver = path => new TextAsset(path == "Data/RuleCar"
 			? "<Car>" + string.Format(car, "D") + string.Format(car, "X") + string.Format(car, "d") + "</Car>"
-			: "<Track>" + string.Format(track, "EXTREME", "<OpenTrack>q</OpenTrack>") + string.Format(track, "Extreme", "") + "</Track>");
+			: "<Track>" + string.Format(track, "Extreme", "<OpenTrack>q</OpenTrack>") + string.Format(track, "EXTREME", "") + "</Track>");
 		typeof(DB).GetMethod("CarXmlLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "RuleCar" });
 		typeof(DB).GetMethod("TrackXmlLoad", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { "RuleTrack" });
 

@@ -133,6 +133,19 @@ public class ServiceTests : GameTest
 		Assert.Equal(1, Count("0 REGET RANK :board_track_1"));
 		Assert.Contains("0 FRIEND RANK :-1", Log);
 		Assert.False(PlayerPrefs.HasKey(StrDef.TRACK_BEST_TIME_WORLD_RANK + 0));
+
+		// Two raced tracks without a rank: each reply reads back its own track.
+		StoreGameAssistManager.instance.uploadLapTime(1, 9.0f);
+		RunUntil(() => PlayerPrefs.HasKey(StrDef.TRACK_BEST_TIME_WORLD_RANK + 1), 5.0f);
+		PlayerPrefs.SetInt(StrDef.TRACK_BEST_TIME_WORLD_RANK + 1, 0);
+		PlayerPrefs.SetFloat(DB.kTrackInfoList[1].prefab + StrDef.TRACK_BEST_TIME, 9.0f);
+		games.GetLeaderBoard("board_track_2").kHasPlayerScore = false;
+		typeof(StoreGameAssistManager).GetMethod("loadLeaderBoards", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(StoreGameAssistManager.instance, null);
+		Host.Frame();
+		games.GetLeaderBoard("board_track_1").kHasPlayerScore = games.GetLeaderBoard("board_track_2").kHasPlayerScore = true;
+		Host.Run(0.2f);
+		Assert.Equal(1, PlayerPrefs.GetInt(StrDef.TRACK_BEST_TIME_WORLD_RANK + 0));
+		Assert.Equal(1, PlayerPrefs.GetInt(StrDef.TRACK_BEST_TIME_WORLD_RANK + 1));
 	}
 
 	// Without the GameData sheet the lap time goes to the board named after the track.
@@ -184,6 +197,7 @@ public class ServiceTests : GameTest
 		Assert.False(skid.isPlaying);
 
 		Program.Command("pause");
+		Host.Frame();
 		Assert.False(engine.isPlaying || bgm.isPlaying);
 		Program.Command("continue");
 		Host.Frame();
