@@ -91,7 +91,8 @@ public class SoundManager : MonoBehaviour
 			mCarEngine.Stop();
 		}
 
-		if (isMusic) {
+		if (isMusic)
+		{
 			mBGM.Stop();
 			mIsMusicPause = true;
 		}
