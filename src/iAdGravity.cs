@@ -1,5 +1,4 @@
 using UnityEngine;
-using NativeDialogModes;
 
 /// <summary>
 /// TOP is 0 and BOTTOM is 1, so reordering swaps them.
