@@ -307,12 +307,10 @@ public class Player : MonoBehaviour
 		// A falling car keeps twice its averaged horizontal heading as velocity, while gravity
 		// controls the vertical part.
 		if (kIsFallen && rigidbody.isKinematic == false) {
-			{
-				Vector3 velocity = rigidbody.velocity;
-				velocity.x = mInertialDir.x * 2.0f;
-				velocity.z = mInertialDir.z * 2.0f;
-				rigidbody.velocity = velocity;
-			}
+			Vector3 velocity = rigidbody.velocity;
+			velocity.x = mInertialDir.x * 2.0f;
+			velocity.z = mInertialDir.z * 2.0f;
+			rigidbody.velocity = velocity;
 		}
 	}
 
@@ -370,18 +368,18 @@ public class Player : MonoBehaviour
 				}							
 			}
 
-			Transform CurrentTrack = rayHit.transform.TopParentComponent ("Track");
-			if (CurrentTrack == null) {
+			Transform hitTrackTrans = rayHit.transform.TopParentComponent ("Track");
+			if (hitTrackTrans == null) {
 				return;
 			}
-			Track curTrack2 = CurrentTrack.GetComponent<Track> ();
-			if (curTrack2 == null) {
+			Track hitTrack = hitTrackTrans.GetComponent<Track> ();
+			if (hitTrack == null) {
 				return;
 			}
 
 			// Finishing happens only once: kIsFinish makes TrackUpdate return early on later
 			// frames.
-			if (curTrack2 == StagePlayManager.Instance.kFinishTrack) {
+			if (hitTrack == StagePlayManager.Instance.kFinishTrack) {
 				if (StagePlayManager.Instance.kIsPlay) {
 					StagePlayManager.Instance.kTimeLab = StagePlayManager.Instance.kPlayTimeLab;
 				}								
@@ -401,10 +399,10 @@ public class Player : MonoBehaviour
 				transform.rotation = fromOfFinish.rotation;
 
 				//DB 해금 불린 상태 저장
-				int OpenTrackIndex = StagePlayManager.Instance.kSelectTrack + 1;
+				int openTrackIndex = StagePlayManager.Instance.kSelectTrack + 1;
 				// The next track is announced as new only if it exists and its prefab key still
 				// reads 0.
-				if (OpenTrackIndex < DB.kTrackInfoList.Count && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt (DB.kTrackInfoList [OpenTrackIndex].prefab) == 0) {
+				if (openTrackIndex < DB.kTrackInfoList.Count && CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetInt (DB.kTrackInfoList [openTrackIndex].prefab) == 0) {
 					DocsPin.DocsData newData = DocsPin.DocsRoot.findData ("GameData");
 					if (newData != null)
 						UI2DManager.Instance.NoticMesssage (newData.get<string> ("TRACK.NEWCOURSE", "content"));
@@ -437,32 +435,32 @@ public class Player : MonoBehaviour
 		mRR_WheelRay.origin = mWheelRRCollider.position + Vector3.up;
 		RaycastHit rayHit;
 
-		Vector3 mLF_Position = Vector3.zero;
+		Vector3 lFPosition = Vector3.zero;
 		mIsWheelLF_Landing = Physics.Raycast (mLF_WheelRay, out rayHit, 3.0f, 1);
 		if (mIsWheelLF_Landing) {
-			mLF_Position = rayHit.point;
+			lFPosition = rayHit.point;
 			lFLandingNormal = rayHit.normal;
 		}
 		
-		Vector3 mRF_Position = Vector3.zero;
+		Vector3 rFPosition = Vector3.zero;
 		mIsWheelRF_Landing = Physics.Raycast (mRF_WheelRay, out rayHit, 3.0f, 1);
 		
 		if (mIsWheelRF_Landing) {
-			mRF_Position = rayHit.point;
+			rFPosition = rayHit.point;
 			rFLandingNormal = rayHit.normal;
 		}
 
-		Vector3 mLR_Position = Vector3.zero;
+		Vector3 lRPosition = Vector3.zero;
 		mIsWheelLR_Landing = Physics.Raycast (mLR_WheelRay, out rayHit, 3.0f, 1);
 		if (mIsWheelLR_Landing) {
-			mLR_Position = rayHit.point;
+			lRPosition = rayHit.point;
 			lRLandingNormal = rayHit.normal;
 		}
 
-		Vector3 mRR_Position = Vector3.zero;
+		Vector3 rRPosition = Vector3.zero;
 		mIsWheelRR_Landing = Physics.Raycast (mRR_WheelRay, out rayHit, 3.0f, 1);
 		if (mIsWheelRR_Landing) {
-			mRR_Position = rayHit.point;
+			rRPosition = rayHit.point;
 			rRLandingNormal = rayHit.normal;
 		}
 
@@ -499,61 +497,61 @@ public class Player : MonoBehaviour
 				mPlayerCamera.SetMode (PlayerCamera.Mode.Fallen);
 			}
 		} else {
-			Vector3 mCW_Position = Vector3.zero;
+			Vector3 frontCenterPosition = Vector3.zero;
 			// A missing front wheel is rebuilt from its partner along the collider's right axis,
 			// using the distance measured in Start. For example, RF hit at (2,0,0) with right
 			// (1,0,0) and distance 2 gives LF at (0,0,0).
 			if (!mIsWheelLF_Landing && mIsWheelRF_Landing) {
-				mLF_Position = mRF_Position - (mWheelRFCollider.right * mFrontWheelDist);
+				lFPosition = rFPosition - (mWheelRFCollider.right * mFrontWheelDist);
 			}
 			if (mIsWheelLF_Landing && !mIsWheelRF_Landing) {
-				mRF_Position = mLF_Position + (mWheelLFCollider.right * mFrontWheelDist);
+				rFPosition = lFPosition + (mWheelLFCollider.right * mFrontWheelDist);
 			}
 
 			if (mIsWheelLF_Landing || mIsWheelRF_Landing) {
 				// (a - b) * 0.5 + b is the midpoint of a and b. For example, (0,0,0) and (2,0,0)
 				// give (1,0,0).
-				mCW_Position = (mLF_Position - mRF_Position) * 0.5f + mRF_Position;
+				frontCenterPosition = (lFPosition - rFPosition) * 0.5f + rFPosition;
 			}
 
-			Vector3 mCB_Position = Vector3.zero;
+			Vector3 rearCenterPosition = Vector3.zero;
 			if (!mIsWheelLR_Landing && mIsWheelRR_Landing) {
-				mLR_Position = mRR_Position - (mWheelRRCollider.right * mRearWheelDist);
+				lRPosition = rRPosition - (mWheelRRCollider.right * mRearWheelDist);
 			}
 			if (mIsWheelLR_Landing && !mIsWheelRR_Landing) {
-				mRR_Position = mLR_Position + (mWheelLRCollider.right * mRearWheelDist);
+				rRPosition = lRPosition + (mWheelLRCollider.right * mRearWheelDist);
 			}
 
 			if (mIsWheelLR_Landing || mIsWheelRR_Landing) {
-				mCB_Position = (mLR_Position - mRR_Position) * 0.5f + mRR_Position;
+				rearCenterPosition = (lRPosition - rRPosition) * 0.5f + rRPosition;
 			}
 
 			// With both front wheels off the ground, only the rear axle sets the roll and the
 			// height. Forward is left as it was.
 			if (!mIsWheelLF_Landing && !mIsWheelRF_Landing) {
-				transform.right = mRR_Position - mLR_Position;
+				transform.right = rRPosition - lRPosition;
 				
-				Vector3 position = (mRR_Position - mLR_Position) * 0.5f + mLR_Position;				
+				Vector3 position = (rRPosition - lRPosition) * 0.5f + lRPosition;				
 				Vector3 lerpPosition = transform.position;
 				lerpPosition.y = position.y;
 				transform.position = lerpPosition; 
 			} else if (!mIsWheelLR_Landing && !mIsWheelRR_Landing) {
-				transform.right = mRF_Position - mLF_Position;
-				Vector3 position = (mRF_Position - mLF_Position) * 0.5f + mLF_Position;
+				transform.right = rFPosition - lFPosition;
+				Vector3 position = (rFPosition - lFPosition) * 0.5f + lFPosition;
 				Vector3 lerpPosition = transform.position;
 				lerpPosition.y = position.y;
 				transform.position = lerpPosition;
 			} else {
-				Vector3 position = (mCW_Position - mCB_Position) * 0.5f + mCB_Position;				
+				Vector3 position = (frontCenterPosition - rearCenterPosition) * 0.5f + rearCenterPosition;				
 				Vector3 lerpPosition = transform.position;
 				lerpPosition.y = position.y;
 				transform.position = lerpPosition;
 				
 				// Up is forward × axle, so the car pitches and rolls to the surface under the axle
 				// midpoints. Forward is then set again from the same axle-center difference.
-				Vector3 up = Vector3.Cross (mCW_Position - mCB_Position, mRF_Position - mLF_Position);
-				transform.LookAt (transform.position + mCW_Position - mCB_Position, up);
-				transform.forward = (mCW_Position - mCB_Position);
+				Vector3 up = Vector3.Cross (frontCenterPosition - rearCenterPosition, rFPosition - lFPosition);
+				transform.LookAt (transform.position + frontCenterPosition - rearCenterPosition, up);
+				transform.forward = (frontCenterPosition - rearCenterPosition);
 			}
 		}
 	}
