@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Xml;
 using System.Collections.Generic;
 /// <summary>
-/// Static tables shared across the game. Upload fills them from TextAssets under Resources/Data.
+/// Static tables shared across the game. Load fills them from TextAssets under Resources/Data.
 /// </summary>
 public class DB {
 	
@@ -58,25 +58,25 @@ public class DB {
 			model.curveLevel =int.Parse(node.SelectSingleNode("Curve").InnerText);
 			
 			model.price = int.Parse(node.SelectSingleNode("Price").InnerText);
-			string tempConnection = node.SelectSingleNode("Class").InnerText;
+			string classText = node.SelectSingleNode("Class").InnerText;
 			// Exact, case-sensitive match. An unknown class leaves the enum default, CarClass.S.
-			if (tempConnection.CompareTo("S") == 0) 
+			if (classText.CompareTo("S") == 0) 
 			{
 				model.classLevel = CarClass.S;
 			}
-			if (tempConnection.CompareTo("A") == 0) 
+			if (classText.CompareTo("A") == 0) 
 			{
 				model.classLevel = CarClass.A;
 			}
-			if (tempConnection.CompareTo("B") == 0) 
+			if (classText.CompareTo("B") == 0) 
 			{
 				model.classLevel = CarClass.B;
 			}
-			if (tempConnection.CompareTo("C") == 0) 
+			if (classText.CompareTo("C") == 0) 
 			{
 				model.classLevel = CarClass.C;
 			}
-			if (tempConnection.CompareTo("D") == 0) 
+			if (classText.CompareTo("D") == 0) 
 			{
 				model.classLevel = CarClass.D;
 			}
@@ -157,25 +157,25 @@ public class DB {
 			
 			model.prefab = node.SelectSingleNode("Prefab").InnerText;
 			
-			string tempConnection = node.SelectSingleNode("Level").InnerText;
-			if (tempConnection.CompareTo("Easy") == 0) 
+			string levelText = node.SelectSingleNode("Level").InnerText;
+			if (levelText.CompareTo("Easy") == 0) 
 			{
 				model.driveLevel = DriveLevel.Easy;
 			}
-			if (tempConnection.CompareTo("Medium") == 0) 
+			if (levelText.CompareTo("Medium") == 0) 
 			{
 				model.driveLevel= DriveLevel.Medium;
 			}
-			if (tempConnection.CompareTo("Hard") == 0) 
+			if (levelText.CompareTo("Hard") == 0) 
 			{
 				model.driveLevel = DriveLevel.Hard;
 			}
-			if (tempConnection.CompareTo("VeryHard") == 0) 
+			if (levelText.CompareTo("VeryHard") == 0) 
 			{
 				model.driveLevel = DriveLevel.VeryHard;
 			}
 			// Any unmatched level leaves the default, DriveLevel.Easy.
-			if (tempConnection.CompareTo("Extreme") == 0) 
+			if (levelText.CompareTo("Extreme") == 0) 
 			{
 				model.driveLevel = DriveLevel.Extreme;
 			}
@@ -224,7 +224,7 @@ public class DB {
 	/// The lists are appended to and never cleared, so a second call duplicates every car and
 	/// track.
 	/// </summary>
-	public static void Upload() {
+	public static void Load() {
 		CarXmlLoad("Car");
 		TrackXmlLoad("Track");
 	}

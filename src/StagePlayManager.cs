@@ -70,7 +70,7 @@ public class StagePlayManager : MonoBehaviour
 
 	void Awake()
 	{
-		DB.Upload();
+		DB.Load();
 		Instance											= this;
 	}
 
@@ -191,7 +191,7 @@ public class StagePlayManager : MonoBehaviour
 		Debug.Log ("C#: HandleEarnedCurrency: currencyName: " + currencyName + ", amount: " + amount);
 
 
-		int mymoney = ObscuredPrefs.GetInt			(	"`MyCoin2015"			);;
+		int mymoney = ObscuredPrefs.GetInt			(	"`MyCoin2015"			);
 		if (amount != mymoney) {
 		
 			if (amount > mymoney)
@@ -433,12 +433,12 @@ public class StagePlayManager : MonoBehaviour
 				title					= "FINISHED"						;	
 		}
 
-		string cdtn			= "string";
+		string trackName;
 
 		if(docs != null) 
-			cdtn			= docs.get<string>	("TRACK."+(kSelectTrack+1).ToString(), "content"		);
+			trackName		= docs.get<string>	("TRACK."+(kSelectTrack+1).ToString(), "content"		);
 		else
-			cdtn			= DB.kTrackInfoList[kSelectTrack].name;
+			trackName		= DB.kTrackInfoList[kSelectTrack].name;
 		
 		StringBuilder										value							= new StringBuilder					(								);
 
@@ -454,7 +454,7 @@ public class StagePlayManager : MonoBehaviour
 			value.AppendFormat("{0:000}", f);
 		}
 		
-		EveryplayManager.instance.SetMetaData(cdtn, title, value.ToString());
+		EveryplayManager.instance.SetMetaData(trackName, title, value.ToString());
 		EveryplayManager.instance.Command(EVERYPLAYCMD.STOP);
 	}
 
@@ -707,11 +707,7 @@ public class StagePlayManager : MonoBehaviour
 			GameObject						gameobject									= Instantiate(obj) as GameObject					;
 			TrackList						trackList									= gameobject.GetComponent<TrackList>()				;			
 			trackList.Prepare													()													;
-			float								r											= info.ambientRed									;
-			float		g											= info.ambientGreen;
-			float		b											= info.ambientBlue;
-			
-			RenderSettings.ambientLight							= new Color(r,g,b)													;
+			RenderSettings.ambientLight							= new Color(info.ambientRed, info.ambientGreen, info.ambientBlue)	;
 			
             Material mat = Resources.Load("SkyBox/" + info.skybox) as Material;
             RenderSettings.skybox = mat;
