@@ -51,9 +51,6 @@ public class GoogleAnalyticsManager : MonoBehaviour
 
     public void Select(string type, int index)
     {
-		System.Text.StringBuilder sb = new System.Text.StringBuilder();
-		sb.AppendFormat(type + "_{0:00}", index);
-
         TapjoyUnity.Tapjoy.TrackEvent("SELECT", type, index);
     }
 
@@ -71,8 +68,6 @@ public class GoogleAnalyticsManager : MonoBehaviour
 
 	public void BuyCar(int carIndex)
 	{
-		System.Text.StringBuilder sb = new System.Text.StringBuilder();
-		sb.AppendFormat("CAR_{0:00}", carIndex);
     }
 
 	public void GetCoinAD(int value)
@@ -89,8 +84,6 @@ public class GoogleAnalyticsManager : MonoBehaviour
 		sb.AppendFormat("TRACK_{0:00}", track);
 		mCurrentRacingTrack = sb.ToString();
 
-		System.Text.StringBuilder sb1 = new System.Text.StringBuilder();
-		sb1.AppendFormat("CAR_{0:00}", selectedcar);
 		mCurrentRacingCar =  selectedcar.ToString();
     }
 
@@ -107,9 +100,6 @@ public class GoogleAnalyticsManager : MonoBehaviour
     {
         if (!string.IsNullOrEmpty(mCurrentRacingTrack) && !string.IsNullOrEmpty(mCurrentRacingCar))
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            sb.AppendFormat("{0}/{1}", status, mCurrentRacingTrack);
-
             TapjoyUnity.Tapjoy.TrackEvent("RACE", status, track);
          }
 

@@ -56,11 +56,11 @@ public class PlayerCamera : MonoBehaviour {
         switch(kMode) {
         case Mode.Top :
             
-            // Scales the distance by speed. At half of kMaxVelocity y is 1.5, and at full speed it
-            // is 2.
-            float y = 1+mPlayer.kCurrentVelocity/mPlayer.kMaxVelocity* 1f;
+            // Scales the distance by speed. At half of kMaxVelocity the scale is 1.5, and at full
+            // speed it is 2.
+            float distanceScale = 1+mPlayer.kCurrentVelocity/mPlayer.kMaxVelocity;
             	
-            Vector3 position = (mPlayer.transform.forward * mDistance)*y;
+            Vector3 position = (mPlayer.transform.forward * mDistance)*distanceScale;
             
             Vector3 pos = mPlayer.transform.position + position;
             // Height eases toward the target, closing deltaTime*5 of the gap each frame.

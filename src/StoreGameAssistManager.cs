@@ -106,11 +106,11 @@ public class StoreGameAssistManager : MonoBehaviour {
 	}
 
 	private void GetTrackRank(int inTrackUID, bool isTwiceReq=false) {
-		DocsData json = DocsPin.DocsRoot.findData("GameData");
-		if(json != null) {
+		DocsData docs = DocsPin.DocsRoot.findData("GameData");
+		if(docs != null) {
 			Debug.Log("LeaderBoard TRACK "+ inTrackUID);
 			// Board keys are one-based: track UID 0 reads "TRACK.1".
-			GPLeaderBoard leaderboard = SA_Singleton<GooglePlayManager>.Instance.GetLeaderBoard(json.get<string>("TRACK." + (inTrackUID+1), "boardid"));
+			GPLeaderBoard leaderboard = SA_Singleton<GooglePlayManager>.Instance.GetLeaderBoard(docs.get<string>("TRACK." + (inTrackUID+1), "boardid"));
 			if(leaderboard != null) {
 				GPScore score = leaderboard.GetCurrentPlayerScore(GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL);
 				
@@ -124,8 +124,8 @@ public class StoreGameAssistManager : MonoBehaviour {
 					// retries at most once.
 					if(!isTwiceReq){
 						//try req once
-						SA_Singleton<GooglePlayManager>.Instance.LoadPlayerCenteredScores(json.get<string>("TRACK." + (inTrackUID+1), "boardid"),GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL, 1);
-						Debug.Log(""+inTrackUID + " REGET RANK :" + json.get<string>("TRACK." + (inTrackUID+1), "boardid"));
+						SA_Singleton<GooglePlayManager>.Instance.LoadPlayerCenteredScores(docs.get<string>("TRACK." + (inTrackUID+1), "boardid"),GPBoardTimeSpan.ALL_TIME, GPCollectionType.GLOBAL, 1);
+						Debug.Log(""+inTrackUID + " REGET RANK :" + docs.get<string>("TRACK." + (inTrackUID+1), "boardid"));
 						// Read back by ActionScoreRequestReceived, one reply per request.
 						mRankRequestTrackUIDs.Enqueue(inTrackUID);
 					}
@@ -140,7 +140,7 @@ public class StoreGameAssistManager : MonoBehaviour {
 				}
 				
 			} else {
-				Debug.Log("LeaderBoard NONE "+ inTrackUID + " "+json.get<string>("TRACK." + (inTrackUID+1), "boardid"));
+				Debug.Log("LeaderBoard NONE "+ inTrackUID + " "+docs.get<string>("TRACK." + (inTrackUID+1), "boardid"));
 			}
 		}
 	}
@@ -188,12 +188,12 @@ public class StoreGameAssistManager : MonoBehaviour {
 	
 	public void uploadLapTime(int course, float laptime){
 		Debug.Log("Course : "+course);
-		DocsData json = DocsPin.DocsRoot.findData("GameData");
-		if(json != null) {
+		DocsData docs = DocsPin.DocsRoot.findData("GameData");
+		if(docs != null) {
 			int track = course+1;
 			// Seconds become whole milliseconds, truncated: 83.4567 s submits 83456.
-			SA_Singleton<GooglePlayManager>.Instance.SubmitScoreById(json.get<string>("TRACK." + track, "boardid"), (long)(laptime*1000));
-			Debug.Log("COURSE DATA UPLOAD "+track+" "+json.get<string>("TRACK." + track, "boardid")+" "+(laptime*1000));	
+			SA_Singleton<GooglePlayManager>.Instance.SubmitScoreById(docs.get<string>("TRACK." + track, "boardid"), (long)(laptime*1000));
+			Debug.Log("COURSE DATA UPLOAD "+track+" "+docs.get<string>("TRACK." + track, "boardid")+" "+(laptime*1000));	
 			mCurrentTrackUID = course;
 		}else{
 			// Without GameData, the score is submitted under the track name, indexed by course.

@@ -18,17 +18,16 @@ public class TitlePannel : MonoBehaviour {
 		// Without the sheet, the default artwork and prompt text stay.
 		if(data != null){
 
-			UISprite t = transform.Find("TitleMain").gameObject.GetComponent<UISprite>();
+			UISprite titleMain = transform.Find("TitleMain").gameObject.GetComponent<UISprite>();
 
-			int old_height = t.height;
-			int old_width = t.width;
-			float old_aspectRatio = t.aspectRatio;
-			t.spriteName = data.get<string>("TITLE.SPRITE", "content");
-			t.MakePixelPerfect();
+			int old_height = titleMain.height;
+			int old_width = titleMain.width;
+			titleMain.spriteName = data.get<string>("TITLE.SPRITE", "content");
+			titleMain.MakePixelPerfect();
 			// MakePixelPerfect resizes the sprite to the new artwork, so the earlier height and
 			// width are put back to keep the title's layout size.
-			t.height = old_height;
-			t.width = old_width;
+			titleMain.height = old_height;
+			titleMain.width = old_width;
 
 			UILabel label = mTapToPlay.GetComponent<UILabel>();
 			label.text = data.get<string>("TITLE.TOUCHSCREEN", "content");

@@ -5,7 +5,6 @@ public class UISprite : MonoBehaviour
 {
 	public int width = 100, height = 100;
 	public string spriteName;
-	public float aspectRatio { get { return height == 0 ? 0.0f : (float)width / height; } }
 	// Without an atlas there is no art size to take, so the size stays.
 	public void MakePixelPerfect() { }
 }
